@@ -26,6 +26,54 @@ namespace HauntTheHouse {
 		public TitleScene() {
 		}
 
+		public override void OnEnter() {
+			base.OnEnter();
+
+			Camera.SetViewFromViewport();
+
+			screenSize = new Vector2(Director.Instance.GL.Context.Screen.Width, Director.Instance.GL.Context.Screen.Height);
+			screenScale = screenSize.X / 960;
+			screenSize /= screenScale;
+
+			Scale = new Vector2(screenScale, screenScale);
+			Position = screenSize * 0.5f * screenScale;
+
+			FileManager.fileSource.LoadPackage("aPak/paks/titlefiles.pak");
+
+			TextureManager.AddMap("title", "title/library", false, true, false);
+			TextureManager.AddMap("loading", "loading/library", false, true, false);
+
+			hasSave = GameStats.HasSave();
+
+			TextureSprite title = new TextureSprite("title", "titleBg");
+			title.Position = -title.OriginalSize * 0.5f;
+			AddChild(title);
+
+			if (hasSave) {
+				AddPrompt("pressContinue", -150f);
+				AddPrompt("pressRestart", -200f);
+			} else {
+				AddPrompt("pressStart", -150f);
+			}
+
+			TextureSprite warningMsg = new TextureSprite("title", "warningMsg");
+			warningMsg.Position = -warningMsg.OriginalSize * 0.5f;
+			warningMsg.Visible = false;
+			warning = warningMsg;
+			AddChild(warning);
+
+			AudioManager.CreateMusic("music/mp3/menu");
+			AudioManager.PlayMusic("music/mp3/menu");
+
+			ScheduleUpdate();
+		}
+
+		void AddPrompt(string name, float y) {
+			TextureSprite prompt = new TextureSprite("title", name);
+			prompt.Position = new Vector2(-prompt.OriginalSize.X * 0.5f, y);
+			AddChild(prompt);
+		}
+
 		public override void OnExit() {
 			base.OnExit();
 

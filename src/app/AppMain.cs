@@ -15,7 +15,6 @@ using Haunter.ghosts;
 using Haunter.people;
 
 using SFB.actions;
-using SFB.areas;
 using SFB.audio;
 using SFB.files;
 using SFB.geom;
@@ -37,6 +36,10 @@ namespace HauntTheHouse
 			
 			Director.Initialize(1000,400, null);
 			Director.Instance.GL.Context.SetClearColor(0,0,0,255);
+			
+			// every scene loads its package into this buffer: big enough for the largest one
+			FileManager.fileSource = new FilePackage(8388608);
+			BuildingPhysics.FillPool(5);
 			
 			TitleScene scene = new TitleScene();
 			

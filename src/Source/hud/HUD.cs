@@ -6,7 +6,6 @@ using SFB.layout;
 
 using Haunter.buildings;
 using Haunter.hauntables;
-using Haunter.effects;
 
 namespace Haunter.hud
 {

@@ -8,12 +8,9 @@ using Sce.PlayStation.Core.Graphics;
 using Sce.PlayStation.Core.Input;
 using Sce.PlayStation.Core.Environment;
 
-using SFB.asset;
 using SFB.audio;
 using SFB.textures;
-using SFB.utils;
 using SFB.memory;
-using SFB.physics;
 using SFB.tools;
 
 namespace HauntTheHouse

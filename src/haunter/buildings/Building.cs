@@ -19,7 +19,6 @@ using SFB.geom;
 using SFB.layered;
 using SFB.memory;
 using SFB.textures;
-using SFB.timers;
 using SFB.tools;
 
 namespace Haunter.buildings

@@ -9,9 +9,7 @@ using Sce.PlayStation.Core.Environment;
 
 using SFB.textures;
 using SFB.audio;
-using SFB.asset;
 using SFB.files;
-using SFB.utils;
 using SFB.anim;
 using SFB.memory;
 using Haunter.hauntables;

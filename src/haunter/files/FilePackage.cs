@@ -3,7 +3,6 @@ using System.IO;
 using System.Collections.Generic;
 using Sce.PlayStation.Core;
 using SFB.audio;
-using SFB.asset;
 
 namespace SFB.files
 {

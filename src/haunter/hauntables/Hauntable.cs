@@ -6,13 +6,8 @@ using Sce.PlayStation.Core.Graphics;
 using Sce.PlayStation.Core.Input;
 using Sce.PlayStation.Core.Environment;
 
-using SFB.asset;
 using SFB.textures;
 using SFB.audio;
-using SFB.motion;
-using SFB.physics;
-using SFB.layers;
-using SFB.utils;
 using SFB.anim;
 using SFB.memory;
 using Haunter.buildings;

@@ -319,7 +319,7 @@ namespace Haunter.people
 		}
 
 		protected void SetTarget(buildings.graph.BuildingGraphPosition pos) { SetTarget(pos.vert, pos.position); }
-		protected void SetTarget(buildings.graph.BuildingVert newVert, float newVertPos)
+		public void SetTarget(buildings.graph.BuildingVert newVert, float newVertPos)
 		{
 			targetVert = newVert;
 			targetVertPosition = newVertPos;

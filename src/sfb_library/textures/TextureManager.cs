@@ -22,6 +22,16 @@ namespace SFB.textures
 		{
 		}
 		
+		public static TextureMap AddMap (string name, string filename)
+		{
+			return AddMap (name, filename, false);
+		}
+		
+		public static TextureMap AddMap (string name, string filename, bool rgba4444)
+		{
+			return AddMap (name, filename, rgba4444, false, false);
+		}
+		
 		public static TextureMap AddMap (string name, string filename, bool rgba4444, bool loadNow, bool cacheTiles)
 		{
 			lock (_textureMaps)

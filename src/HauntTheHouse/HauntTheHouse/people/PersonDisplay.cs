@@ -87,7 +87,7 @@ namespace Haunter.people
 			player.SetVariable ("$nose", MathsTools.rnd.Next (1, 15));
 		}
 		
-		public void SetMainSequence (string sequence, int frame)
+		public void SetMainSequence (string sequence, int frame = 0)
 		{
 			sequence = age + sequence;
 			if (flipped) sequence += "Flipped";
@@ -110,21 +110,21 @@ namespace Haunter.people
 			player.SetVariable ("$eyes_" + _face, dir);
 		}
 		
-		public void SetFace (string face, int frame)
+		public void SetFace (string face, int frame = 0)
 		{
 			_face = face + gender;
 			SetInnerSequnceWithChecks ("_face", _face, frame);
 			SetEyes (_eyes);
 		}
 		
-		public void SetLegs (string legs, int frame)
+		public void SetLegs (string legs, int frame = 0)
 		{
 			// no gender/age based differences
 			_legs = legs;
 			SetInnerSequnceWithChecks ("_legs", legs, frame);
 		}
 		
-		public void SetHands (string hands, int frame)
+		public void SetHands (string hands, int frame = 0)
 		{
 			_hands = hands;
 			SetInnerSequnceWithChecks ("_"+age+"HandFront", hands, frame);

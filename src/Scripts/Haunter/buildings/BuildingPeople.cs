@@ -108,6 +108,8 @@ namespace Haunter.buildings
 		
 		public void Update()
 		{
+			ShowHidePeople();
+			
 			foreach(Person person in personList)
 			{
 				person.Act();

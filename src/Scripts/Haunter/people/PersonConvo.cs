@@ -103,16 +103,14 @@ namespace Haunter.people
 				if(!left && !done)
 				{
 					memberPositions[i] += _convoDist + MathsTools.rndf.NextFloatMinus1_1() * 5;
-					members[i].targetVert = vert;
-					members[i].targetVertPosition = memberPositions[i];
+					members[i].SetTarget(vert, memberPositions[i]);
 				}
 				else if(left == true)
 				{
 					if(done)
 					{
 						memberPositions[i] -= _convoDist + MathsTools.rndf.NextFloatMinus1_1() * 5;
-						members[i].targetVert = vert;
-						members[i].targetVertPosition = memberPositions[i];
+						members[i].SetTarget(vert, memberPositions[i]);
 					}
 				}
 				
@@ -234,8 +232,7 @@ namespace Haunter.people
 			}
 
 			memberPositions.Add(pos);
-			p.targetVert = vert;
-			p.targetVertPosition = pos;
+			p.SetTarget(vert, pos);
 		}
 	}
 }

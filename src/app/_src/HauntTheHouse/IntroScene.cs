@@ -5,17 +5,10 @@ using Sce.PlayStation.Core.Environment;
 using Sce.PlayStation.Core.Input;
 using Sce.PlayStation.HighLevel.GameEngine2D;
 using Sce.PlayStation.HighLevel.GameEngine2D.Base;
-using SFB.debug;
 using SFB.memory;
 using SFB.files;
-using SFB.text;
 using SFB.textures;
 using SFB.anim;
-using SFB.tilemap;
-using SFB.object2d;
-using SFB.object2d.physics;
-using SFB.backdrop;
-using SFB.particle;
 using SFB.audio;
 using SFB.tools;
 

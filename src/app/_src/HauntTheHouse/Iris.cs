@@ -3,11 +3,8 @@ using Sce.PlayStation.Core;
 using Sce.PlayStation.Core.Graphics;
 using Sce.PlayStation.HighLevel.GameEngine2D;
 using Sce.PlayStation.HighLevel.GameEngine2D.Base;
-using SFB.debug;
-using SFB.input;
 using SFB.memory;
 using SFB.textures;
-using SFB.text;
 using SFB.tools;
 
 namespace HauntTheHouse

@@ -1,6 +1,5 @@
 using Sce.PlayStation.Core;
 using Haunter.common;
-using Haunter.rooms;
 using SFB.geom;
 using SFB.tools;
 using HauntTheHouse;

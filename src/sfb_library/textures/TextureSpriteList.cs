@@ -1,0 +1,16 @@
+using Sce.PlayStation.HighLevel.GameEngine2D;
+using Sce.PlayStation.HighLevel.GameEngine2D.Base;
+
+namespace SFB.textures
+{
+	// a node holding TextureSprites of one texture as its children
+	public class TextureSpriteList : Node
+	{
+		public TextureInfo TextureInfo;
+		
+		public TextureSpriteList (TextureInfo textureInfo)
+		{
+			TextureInfo = textureInfo;
+		}
+	}
+}
