@@ -135,9 +135,12 @@ namespace Sce.PlayStation.Core.Graphics
 
 		public void SwapBuffers()
 		{
-			long now = _clock.ElapsedTicks;
-			long next = (now / _frameTicks + 1) * _frameTicks;
-			Thread.Sleep(TimeSpan.FromSeconds((double)(next - now) / Stopwatch.Frequency));
+			long next = (_clock.ElapsedTicks / _frameTicks + 1) * _frameTicks;
+			long left;
+			while ((left = next - _clock.ElapsedTicks) > 0)
+			{
+				Thread.Sleep((int)(left * 1000 / Stopwatch.Frequency) + 1);
+			}
 		}
 	}
 }

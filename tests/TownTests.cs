@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Xunit;
 using HauntTheHouse;
 using Haunter.buildings;
@@ -21,6 +22,68 @@ namespace HauntTheHouse.Tests
 			Assert.Equal(Ghost.GHOST_THIEF, Town.Ghost.ghostType);
 			Assert.Same(BuildingManager.clockTower, Town.Ghost.building);
 			Assert.Same(BuildingManager.museum, GhostManager.instance.ghostLookup[Ghost.GHOST_PHARAOH].building);
+		}
+
+		// the buildings the town shows while the ghost floats one way for a while
+		static List<string> Float(TownScene town, GamePadButtons direction, int frames)
+		{
+			List<string> shown = new List<string> { town.currentBuilding.buildingName };
+			for (int i = 0; i < frames; i++)
+			{
+				Game.Frame(direction);
+				if (town.currentBuilding.buildingName != shown[shown.Count - 1])
+				{
+					shown.Add(town.currentBuilding.buildingName);
+				}
+			}
+			return shown;
+		}
+
+		[Fact]
+		public void GhostFloatsFromTheClockTowerToTheMuseumAndTheShipAndNoFurther()
+		{
+			TownScene town = Town.ContinueNewGame();
+
+			Assert.Equal(new[] { "clock", "hospital", "museum" }, Float(town, GamePadButtons.Left, 600));
+			Assert.Equal(new[] { "museum", "hospital", "clock", "theatre", "ship" }, Float(town, GamePadButtons.Right, 1200));
+			Assert.Same(BuildingManager.ship, Town.Ghost.building);
+		}
+
+		[Fact]
+		public void TakingControlOfAGhostWaitingInAnotherBuildingGoesThere()
+		{
+			TownScene town = Town.ContinueNewGame();
+			Game.Frames(30);
+
+			Game.Press(GamePadButtons.L);
+			Game.Frames(80);
+
+			Assert.Equal(Ghost.GHOST_NURSE, Town.Ghost.ghostType);
+			Assert.Same(BuildingManager.hospital, town.currentBuilding);
+			Assert.Same(BuildingManager.hospital, Town.Ghost.building);
+			Assert.False(GhostManager.instance.isSwitchingGhost);
+		}
+
+		[Fact]
+		public void ClearedGameGoesThroughTheEndingAndFinalScenesBackToTheTitle()
+		{
+			GameStats.Reset();
+			GameStats.museum = new BuildingStats(0, 0);
+			GameStats.hospital = new BuildingStats(0, 0);
+			GameStats.theatre = new BuildingStats(0, 0);
+			GameStats.ship = new BuildingStats(0, 0);
+			for (int i = 0; i < 10; i++)
+			{
+				GameStats.ghostsFoundLookup[i] = true;
+			}
+			GameStats.ghostsFound = 10;
+			Town.Continue();
+
+			Game.RunUntil<EndingScene>();
+			Assert.False(GameStats.HasSave());
+			Game.RunUntil<FinalScene>();
+			Game.Press(GamePadButtons.Cross);
+			Game.RunUntil<TitleScene>(1);
 		}
 	}
 }
