@@ -64,11 +64,6 @@ namespace Sce.PlayStation.HighLevel.GameEngine2D.Base
 			return TRS(translation, Vector2.UnitX, Vector2.One);
 		}
 
-		public static Matrix3 Rotation(Vector2 unitRotation)
-		{
-			return TRS(Vector2.Zero, unitRotation, Vector2.One);
-		}
-
 		private Vector3 Transform(Vector3 v)
 		{
 			return new Vector3(X.X * v.X + Y.X * v.Y + Z.X * v.Z, X.Y * v.X + Y.Y * v.Y + Z.Y * v.Z, X.Z * v.X + Y.Z * v.Y + Z.Z * v.Z);

@@ -158,14 +158,6 @@ namespace Sce.PlayStation.Core
 			Z = z;
 			W = w;
 		}
-
-		public Vector4(float f)
-		{
-			X = f;
-			Y = f;
-			Z = f;
-			W = f;
-		}
 	}
 
 	public struct Matrix4

@@ -78,16 +78,6 @@ namespace Sce.PlayStation.HighLevel.Physics2D
 			set { rotation = value; MoveMembers(); }
 		}
 
-		public bool IsStatic
-		{
-			get { return _static; }
-		}
-
-		public bool IsTrigger
-		{
-			get { return _trigger; }
-		}
-
 		public void SetBodyStatic()
 		{
 			_static = true;

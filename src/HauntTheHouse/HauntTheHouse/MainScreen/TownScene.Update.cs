@@ -4,7 +4,6 @@ using Sce.PlayStation.Core;
 using Sce.PlayStation.Core.Graphics;
 using Sce.PlayStation.HighLevel.GameEngine2D;
 using Sce.PlayStation.HighLevel.GameEngine2D.Base;
-using SFB.core;
 using SFB.memory;
 using SFB.tools;
 using SFB.files;
@@ -22,6 +21,9 @@ namespace HauntTheHouse
 		const int GHOST_SWITCH_FRAMES = 30;
 		
 		int _ghostSwitchCount;
+		
+		// the town from left to right
+		Building[] _buildings;
 		
 		public override void OnEnter ()
 		{
@@ -51,27 +53,24 @@ namespace HauntTheHouse
 			
 			_iris = new Iris ();
 			
-			Building[] buildings = Buildings;
-			for (int i = 0; i < buildings.Length; i++) {
-				buildings[i].Camera = camera;
-				buildings[i].hud = hud;
-				buildings[i].LoadPermanentTextures ();
+			_buildings = new Building[] { BuildingManager.museum, BuildingManager.hospital, BuildingManager.clockTower, BuildingManager.theatre, BuildingManager.ship };
+			for (int i = 0; i < _buildings.Length; i++) {
+				_buildings[i].Camera = camera;
+				_buildings[i].hud = hud;
+				_buildings[i].LoadPermanentTextures ();
 			}
 			MemoryManager.TraceMemory ("TownScene OnEnter Buildings Loaded");
 			
 			// the controlled ghost first: taking control of a ghost finds it
 			GhostManager.instance.SetGhost (GhostManager.instance.ghostList[GameStats.currentGhost].ghostType);
 			
+			// found ghosts wait in the clock tower, the others in the building of the special they come from
 			GhostManager.instance.SetGhostBuilding (Ghost.GHOST_BOY, BuildingManager.clockTower, BuildingManager.clockTower);
-			GhostManager.instance.SetGhostBuilding (Ghost.GHOST_PHARAOH, BuildingManager.museum, BuildingManager.clockTower);
-			GhostManager.instance.SetGhostBuilding (Ghost.GHOST_THIEF, BuildingManager.museum, BuildingManager.clockTower);
-			GhostManager.instance.SetGhostBuilding (Ghost.GHOST_NURSE, BuildingManager.hospital, BuildingManager.clockTower);
-			GhostManager.instance.SetGhostBuilding (Ghost.GHOST_CLOWN, BuildingManager.hospital, BuildingManager.clockTower);
-			GhostManager.instance.SetGhostBuilding (Ghost.GHOST_ACTOR, BuildingManager.theatre, BuildingManager.clockTower);
-			GhostManager.instance.SetGhostBuilding (Ghost.GHOST_PHANTOM, BuildingManager.theatre, BuildingManager.clockTower);
-			GhostManager.instance.SetGhostBuilding (Ghost.GHOST_CAPTAIN, BuildingManager.ship, BuildingManager.clockTower);
-			GhostManager.instance.SetGhostBuilding (Ghost.GHOST_CHEF, BuildingManager.ship, BuildingManager.clockTower);
-			GhostManager.instance.SetGhostBuilding (Ghost.GHOST_DIVER, BuildingManager.ship, BuildingManager.clockTower);
+			for (int i = 0; i < _buildings.Length; i++) {
+				for (int j = 0; j < _buildings[i].specialsList.Length; j++) {
+					GhostManager.instance.SetGhostBuilding (_buildings[i].specialsList[j], _buildings[i], BuildingManager.clockTower);
+				}
+			}
 			
 			hud.SetGhost (GhostManager.instance.ghost.hauntableFace);
 			hud.UpdateGhosts ();
@@ -88,11 +87,6 @@ namespace HauntTheHouse
 			ScheduleUpdate (0);
 			
 			MemoryManager.TraceMemory ("TownScene OnEnter Exit");
-		}
-		
-		// the town from left to right
-		Building[] Buildings {
-			get { return new Building[] { BuildingManager.museum, BuildingManager.hospital, BuildingManager.clockTower, BuildingManager.theatre, BuildingManager.ship }; }
 		}
 		
 		public override void Update (float dt)
@@ -115,14 +109,13 @@ namespace HauntTheHouse
 			UpdatePeopleCounts ();
 			
 			// the controlled ghost floats out of the building, into the next one along
-			Building[] buildings = Buildings;
-			int index = Array.IndexOf (buildings, currentBuilding);
+			int index = Array.IndexOf (_buildings, currentBuilding);
 			if (ghost.position.X < currentBuilding.camBounds.Left - screenSize.X * 0.5f && index > 0) {
-				GoToBuilding (buildings[index - 1], 1);
+				GoToBuilding (_buildings[index - 1], 1);
 				return;
 			}
-			if (ghost.position.X > currentBuilding.camBounds.Right + screenSize.X * 0.5f && index < buildings.Length - 1) {
-				GoToBuilding (buildings[index + 1], -1);
+			if (ghost.position.X > currentBuilding.camBounds.Right + screenSize.X * 0.5f && index < _buildings.Length - 1) {
+				GoToBuilding (_buildings[index + 1], -1);
 				return;
 			}
 			
