@@ -104,14 +104,18 @@ namespace Sce.PlayStation.HighLevel.GameEngine2D
 		}
 	}
 
+	// moves a node's Vector2 (position or scale) from where it is to a target over a duration
 	public abstract class TweenAction : ActionBase
 	{
 		public DTween Tween = t => t;
 		private float _duration;
 		private float _elapsed;
+		private Vector2 _to;
+		private Vector2 _from;
 
-		protected TweenAction(float duration)
+		protected TweenAction(Vector2 target, float duration)
 		{
+			_to = target;
 			_duration = duration;
 		}
 
@@ -119,60 +123,43 @@ namespace Sce.PlayStation.HighLevel.GameEngine2D
 		{
 			base.Start(target);
 			_elapsed = 0;
-			Begin();
+			_from = Value;
 		}
 
 		internal override bool Step(float dt)
 		{
 			_elapsed += dt;
 			float t = _duration > 0 ? System.Math.Min(_elapsed / _duration, 1f) : 1f;
-			Apply(Tween(t));
+			Value = _from + (_to - _from) * Tween(t);
 			return _elapsed >= _duration;
 		}
 
-		internal abstract void Begin();
-		internal abstract void Apply(float t);
+		internal abstract Vector2 Value { get; set; }
 	}
 
 	public class MoveTo : TweenAction
 	{
-		private Vector2 _to;
-		private Vector2 _from;
-
-		public MoveTo(Vector2 target, float duration) : base(duration)
+		public MoveTo(Vector2 target, float duration) : base(target, duration)
 		{
-			_to = target;
 		}
 
-		internal override void Begin()
+		internal override Vector2 Value
 		{
-			_from = _target.Position;
-		}
-
-		internal override void Apply(float t)
-		{
-			_target.Position = _from + (_to - _from) * t;
+			get { return _target.Position; }
+			set { _target.Position = value; }
 		}
 	}
 
 	public class ScaleTo : TweenAction
 	{
-		private Vector2 _to;
-		private Vector2 _from;
-
-		public ScaleTo(Vector2 target, float duration) : base(duration)
+		public ScaleTo(Vector2 target, float duration) : base(target, duration)
 		{
-			_to = target;
 		}
 
-		internal override void Begin()
+		internal override Vector2 Value
 		{
-			_from = _target.Scale;
-		}
-
-		internal override void Apply(float t)
-		{
-			_target.Scale = _from + (_to - _from) * t;
+			get { return _target.Scale; }
+			set { _target.Scale = value; }
 		}
 	}
 }
