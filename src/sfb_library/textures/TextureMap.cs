@@ -44,7 +44,7 @@ namespace SFB.textures
 				Vector2 position = new Vector2 (ParseFloat (parts[0]), ParseFloat (parts[1]));
 				Vector2 pixelSize = new Vector2 (ParseFloat (parts[2]), ParseFloat (parts[3]));
 				
-				texturePositions[parts[4]] = new TexturePosition (parts[4], position / size, pixelSize / size, pixelSize);
+				texturePositions[parts[4]] = new TexturePosition (position / size, pixelSize / size, pixelSize);
 				if (cacheTiles)
 					texturePositionCacheIDs[parts[4]] = positionNames.Count;
 				positionNames.Add (parts[4]);

@@ -5,15 +5,13 @@ namespace SFB.textures
 	// a named rectangle of a texture map
 	public class TexturePosition
 	{
-		public string name;
 		public Vector2 uvPosition;
 		public Vector2 uvSize;
 		public Vector2 originalSize;
 		public Vector2 size;
 		
-		public TexturePosition (string name, Vector2 uvPosition, Vector2 uvSize, Vector2 size)
+		public TexturePosition (Vector2 uvPosition, Vector2 uvSize, Vector2 size)
 		{
-			this.name = name;
 			this.uvPosition = uvPosition;
 			this.uvSize = uvSize;
 			this.originalSize = size;
