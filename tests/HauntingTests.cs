@@ -5,6 +5,7 @@ using Sce.PlayStation.Core.Input;
 using Haunter.buildings;
 using Haunter.ghosts;
 using Haunter.hauntables;
+using Haunter.hud;
 using Haunter.people;
 using SFB.layered;
 
@@ -61,30 +62,74 @@ namespace HauntTheHouse.Tests
 			Assert.True(TailReach().X > 40);
 		}
 
-		[Fact]
-		public void HauntingScaresThePeopleInTheRoom()
+		static Building Museum()
 		{
 			TownScene town = Town.ContinueNewGame();
 			town.SetBuilding(BuildingManager.museum, 0, true, true, false);
-			Building museum = BuildingManager.museum;
-			Person person = museum.people.personList.Find(p => p.RoomID > 0 && museum.hauntables.hauntablesByRoomLookup[p.RoomID].Exists(h => h.moveType == 0));
-			Hauntable hauntable = museum.hauntables.hauntablesByRoomLookup[person.RoomID].Find(h => h.moveType == 0);
-			museum.stats.atmosphere = 100;
+			return BuildingManager.museum;
+		}
+
+		[Fact]
+		public void PowersWaitForTheAtmosphereThenScareThePeopleInTheRoomAndRaiseIt()
+		{
+			Building museum = Museum();
+			Person person = museum.people.personList.Find(p => p.RoomID > 0 && museum.hauntables.hauntablesByRoomLookup[p.RoomID].Exists(h => h.moveType == 0 && h.haunting.powers.Count > 1));
+			Hauntable hauntable = museum.hauntables.hauntablesByRoomLookup[person.RoomID].Find(h => h.moveType == 0 && h.haunting.powers.Count > 1);
+			float level = hauntable.haunting.powers[1].level;
+			museum.stats.atmosphere = level - 1;
 
 			Possess(hauntable);
 			List<Person> inRoom = museum.people.GetPeopleInRoom(hauntable.roomID);
-			Game.Press(GamePadButtons.Circle);
+			Game.Press(GamePadButtons.Triangle);
+			Assert.False(hauntable.isHaunting);
+			Assert.Equal(0, museum.stats.hauntsUsed);
 
+			museum.stats.atmosphere = level;
+			Game.Press(GamePadButtons.Triangle);
+			Assert.True(hauntable.isHaunting);
 			Assert.Contains(inRoom, p => p.Fear > 0);
+			Assert.True(museum.stats.atmosphere > level);
 			Assert.Equal(1, museum.stats.hauntsUsed);
+		}
+
+		[Fact]
+		public void MoveKeysPushAPossessedMovableObject()
+		{
+			Building museum = Museum();
+			Hauntable hauntable = museum.hauntables.hauntableList.Find(h => h.moveType > 0);
+			Possess(hauntable);
+			float x = hauntable.position.X;
+
+			Game.Frames(30, GamePadButtons.Right);
+			Assert.True(hauntable.position.X > x + 5);
+			Assert.Equal(1, museum.stats.hauntsUsed);
+		}
+
+		[Fact]
+		public void HudShowsThePowersTheAtmosphereReachesAndMoveForMovableObjects()
+		{
+			TownScene town = Town.ContinueNewGame();
+			Hauntable still = BuildingManager.museum.hauntables.hauntableList.Find(h => h.moveType == 0 && h.haunting.powers.Count == 3);
+			Hauntable movable = BuildingManager.museum.hauntables.hauntableList.Find(h => h.moveType > 0);
+			town.hud.Atmosphere = still.haunting.powers[1].level - 1;
+
+			town.hud.OverHauntable(still);
+			Assert.Equal(5, HUD.layout.GetVariable("$power2"));
+			Assert.Equal(20 + still.hauntableID, HUD.layout.GetVariable("$crossAction"));
+			town.hud.Atmosphere = still.haunting.powers[1].level;
+			Assert.Equal(3, HUD.layout.GetVariable("$power2"));
+
+			town.hud.OverHauntable(movable);
+			Assert.Equal(4, HUD.layout.GetVariable("$power1"));
+			town.hud.OutHauntable();
+			Assert.Equal(0, HUD.layout.GetVariable("$power1"));
+			Assert.Equal(0, HUD.layout.GetVariable("$power2"));
 		}
 
 		[Fact]
 		public void UsingTheLastPowerOfASpecialsTriggerFreesItsGhost()
 		{
-			TownScene town = Town.ContinueNewGame();
-			town.SetBuilding(BuildingManager.museum, 0, true, true, false);
-			Building museum = BuildingManager.museum;
+			Building museum = Museum();
 			Ghost pharaoh = GhostManager.instance.ghostLookup[Ghost.GHOST_PHARAOH];
 			museum.stats.atmosphere = 100;
 
@@ -98,6 +143,7 @@ namespace HauntTheHouse.Tests
 
 			Assert.True(pharaoh.found);
 			Assert.Equal(2, GameStats.ghostsFound);
+			Assert.Equal(2, HUD.layout.GetVariable("$bells"));
 			Assert.True(GameStats.ghostsFoundLookup[pharaoh.ghostID]);
 			Assert.Equal(1, museum.stats.killed);
 			Assert.Equal(1, museum.stats.special);

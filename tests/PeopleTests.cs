@@ -1,6 +1,8 @@
 using Xunit;
+using Sce.PlayStation.Core;
 using Haunter.buildings;
 using Haunter.buildings.graph;
+using Haunter.hud;
 using Haunter.people;
 using Haunter.people.actions;
 
@@ -63,6 +65,7 @@ namespace HauntTheHouse.Tests
 			Assert.Equal(1, museum.stats.scared);
 			Assert.Equal(people - 1, museum.stats.people);
 			Assert.False(museum.peopleDirty);
+			Assert.Equal(people, HUD.layout.GetVariable("$museumLeft"));
 		}
 
 		[Fact]
@@ -84,7 +87,7 @@ namespace HauntTheHouse.Tests
 		}
 
 		[Fact]
-		public void JoiningAConversationSendsBothTalkersToTheirPlacesOnTheirFloor()
+		public void PeopleJoinAConversationAtTheirPlacesOnItsFloorAndLeaveItWhenScared()
 		{
 			Building museum = Museum();
 			Person a = museum.people.personList[0];
@@ -104,6 +107,53 @@ namespace HauntTheHouse.Tests
 			Assert.Same(a.convo, b.convo);
 			Assert.Same(vert, b.targetVert);
 			Assert.Null(b.targetPath);
+
+			// a third joins; a scared member leaves, and the last two part when one more goes
+			Person c = museum.people.personList[2];
+			c.currentVert = vert;
+			c.currentVertPosition = 160;
+			c.convo = null;
+			Game.Frame();
+			c.direction = -1;
+			c.LookForConversation();
+			PersonConvo convo = a.convo;
+			Assert.Same(convo, c.convo);
+			Assert.Equal(3, convo.membersNum);
+			Person talker = convo.personTalking;
+			talker.Fear = 45;
+			Assert.Same(convo, talker.convo);
+			Person[] others = convo.members.FindAll(p => p != talker).ToArray();
+			others[0].Fear = 45;
+			Assert.Null(others[0].convo);
+			Assert.Equal(2, convo.membersNum);
+			others[1].Fear = 45;
+			Assert.Equal(0, convo.membersNum);
+			Assert.Null(talker.convo);
+			Assert.Null(others[1].convo);
+		}
+
+		[Fact]
+		public void PathsRunAlongConnectedNodesFromTheStartVertToTheGoalVert()
+		{
+			Building museum = Museum();
+			BuildingVert start = museum.roomLookup[1].verts.Find(v => v.nodeDiff.Y == 0 && v.length > 100);
+			BuildingVert goal = museum.roomLookup[museum.roomList.Count].verts[0];
+
+			BuildingPath path = museum.graph.FindPath(start, start.length - 1, goal, 1);
+
+			Assert.True(path.node == start.node1 || path.node == start.node2);
+			while (path.next.next != null)
+			{
+				Assert.Contains(path.next.node, path.node.connections);
+				path = path.next;
+			}
+			Assert.Same(goal, path.node.vertLookup[path.next.node]);
+
+			Vector2 above = start.GetVector2(start.length * 0.5f) + new Vector2(0, 5);
+			BuildingGraphPosition nearest = BuildingVert.GetNearestPosition(museum.graph.verts, above);
+			Assert.Same(start, nearest.vert);
+			Assert.Equal(start.length * 0.5f, nearest.position, 2);
+			Assert.Equal(start.length, start.GetClosestPosition(start.node2.position + start.nodeDiff), 3);
 		}
 	}
 }

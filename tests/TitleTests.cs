@@ -26,5 +26,38 @@ namespace HauntTheHouse.Tests
 			Game.RunUntil<IntroScene>();
 			Assert.Equal(1, GameStats.ghostsFound);
 		}
+
+		[Fact]
+		public void WhatGameStatsSavesIsWhatItLoads()
+		{
+			GameStats.Reset();
+			GameStats.ghostsFound = 4;
+			GameStats.currentGhost = 7;
+			GameStats.ghostsFoundLookup[7] = true;
+			GameStats.hospital.people = 0;
+			GameStats.theatre.jumped = 3;
+			GameStats.ship.special = 1;
+			GameStats.ship.ticks = 1234567890123L;
+			GameStats.ship.atmosphere = 42.5f;
+			GameStats.ship.hauntsUsedLookup[144, 3] = true;
+			GameStats.museum.hauntsMovedLookup[9] = true;
+			GameStats.Save();
+
+			GameStats.Reset();
+			GameStats.Load();
+
+			Assert.Equal(4, GameStats.ghostsFound);
+			Assert.Equal(7, GameStats.currentGhost);
+			Assert.True(GameStats.ghostsFoundLookup[7]);
+			Assert.False(GameStats.ghostsFoundLookup[6]);
+			Assert.Equal(0, GameStats.hospital.people);
+			Assert.Equal(3, GameStats.theatre.jumped);
+			Assert.Equal(1, GameStats.ship.special);
+			Assert.Equal(1234567890123L, GameStats.ship.ticks);
+			Assert.Equal(42.5f, GameStats.ship.atmosphere);
+			Assert.True(GameStats.ship.hauntsUsedLookup[144, 3]);
+			Assert.False(GameStats.ship.hauntsUsedLookup[144, 2]);
+			Assert.True(GameStats.museum.hauntsMovedLookup[9]);
+		}
 	}
 }

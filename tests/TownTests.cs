@@ -3,6 +3,7 @@ using Xunit;
 using HauntTheHouse;
 using Haunter.buildings;
 using Haunter.ghosts;
+using Sce.PlayStation.Core;
 using Sce.PlayStation.Core.Input;
 
 namespace HauntTheHouse.Tests
@@ -47,6 +48,35 @@ namespace HauntTheHouse.Tests
 			Assert.Equal(new[] { "clock", "hospital", "museum" }, Float(town, GamePadButtons.Left, 600));
 			Assert.Equal(new[] { "museum", "hospital", "clock", "theatre", "ship" }, Float(town, GamePadButtons.Right, 1200));
 			Assert.Same(BuildingManager.ship, Town.Ghost.building);
+		}
+
+		[Fact]
+		public void CrossNearAFoundGhostInTheClockTowerTakesControlOfItAndSavesAndMoansWithNothingNear()
+		{
+			GameStats.Reset();
+			GameStats.ghostsFoundLookup[3] = true;
+			GameStats.ghostsFound = 2;
+			Town.Continue();
+			Ghost boy = Town.Ghost;
+			Ghost thief = GhostManager.instance.ghostLookup[Ghost.GHOST_THIEF];
+			GameStats.Wipe();
+
+			boy.position = thief.clockPosition + new Vector2(0, 200);
+			Game.Frames(2);
+			Game.Press(GamePadButtons.Cross);
+			Assert.True(Town.Get<bool>(boy, "_isMoaning"));
+			Assert.Same(boy, Town.Ghost);
+
+			Game.Frames(30);
+			boy.position = thief.position;
+			boy.velocity = Vector2.Zero;
+			Game.Frames(2);
+			Game.Press(GamePadButtons.Cross);
+
+			Assert.Same(thief, Town.Ghost);
+			GameStats.Reset();
+			GameStats.Load();
+			Assert.Equal(thief.ghostID, GameStats.currentGhost);
 		}
 
 		[Fact]
