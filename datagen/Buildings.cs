@@ -61,7 +61,7 @@ namespace DataGen
 
 	public class Hauntable
 	{
-		public int id, index, room, x, y, w, h, moveType, moveStrength;
+		public int id, room, x, y, w, h, moveType, moveStrength;
 		public bool solid;
 		public string name, moveSound;
 		public List<Power> powers = new List<Power>();
@@ -316,7 +316,6 @@ namespace DataGen
 			{
 				Hauntable h = new Hauntable();
 				h.id = def.firstId + k;
-				h.index = k;
 				Room room = rooms[k % rooms.Count];
 				h.room = room.id;
 				h.name = Names[k % Names.Length];

@@ -107,11 +107,6 @@ namespace DataGen
 			return index;
 		}
 
-		public int Width(string name)
-		{
-			return _widths[Index(name)];
-		}
-
 		// packs the positions on shelves, 2 pixels apart, in an image of powers of two
 		public void AddTo(Pak pak)
 		{

@@ -10,12 +10,6 @@ namespace Sce.PlayStation.Core.Audio
 		Playing
 	}
 
-	public enum BgmStatus
-	{
-		Stopped,
-		Playing
-	}
-
 	public class Sound : IDisposable
 	{
 		private byte[] _bytes;
@@ -128,23 +122,17 @@ namespace Sce.PlayStation.Core.Audio
 	{
 		public float Volume;
 		public bool Loop;
-		public float PlaybackRate = 1;
-		public double Position;
-		public BgmStatus Status { get; private set; }
 
 		internal BgmPlayer()
 		{
-			Status = BgmStatus.Stopped;
 		}
 
 		public void Play()
 		{
-			Status = BgmStatus.Playing;
 		}
 
 		public void Stop()
 		{
-			Status = BgmStatus.Stopped;
 		}
 
 		public void Dispose()

@@ -90,7 +90,6 @@ namespace Sce.PlayStation.Core
 		public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.X - b.X, a.Y - b.Y); }
 		public static Vector2 operator -(Vector2 a) { return new Vector2(-a.X, -a.Y); }
 		public static Vector2 operator *(Vector2 a, float f) { return new Vector2(a.X * f, a.Y * f); }
-		public static Vector2 operator *(float f, Vector2 a) { return new Vector2(a.X * f, a.Y * f); }
 		public static Vector2 operator *(Vector2 a, Vector2 b) { return new Vector2(a.X * b.X, a.Y * b.Y); }
 		public static Vector2 operator /(Vector2 a, float f) { return new Vector2(a.X / f, a.Y / f); }
 		public static Vector2 operator /(Vector2 a, Vector2 b) { return new Vector2(a.X / b.X, a.Y / b.Y); }
@@ -110,11 +109,6 @@ namespace Sce.PlayStation.Core
 		public override int GetHashCode()
 		{
 			return HashCode.Combine(X, Y);
-		}
-
-		public override string ToString()
-		{
-			return "(" + X + "," + Y + ")";
 		}
 	}
 

@@ -367,7 +367,6 @@ namespace Sce.PlayStation.HighLevel.GameEngine2D
 	{
 		public TRS Quad = new TRS();
 		public Vector4 Color = new Vector4(1, 1, 1, 1);
-		public BlendMode BlendMode;
 		public bool FlipU;
 		public bool FlipV;
 		public TextureInfo TextureInfo { get; set; }

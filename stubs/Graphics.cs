@@ -1,7 +1,6 @@
 // Stand-in for the PlayStation Mobile SDK: Sce.PlayStation.Core.Graphics (textures, shaders, a context that draws nothing).
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Threading;
 
 namespace Sce.PlayStation.Core.Graphics
@@ -24,7 +23,6 @@ namespace Sce.PlayStation.Core.Graphics
 
 	public enum BlendMode
 	{
-		Normal
 	}
 
 	public class Texture2D : IDisposable
@@ -41,11 +39,6 @@ namespace Sce.PlayStation.Core.Graphics
 		public Texture2D(byte[] png, bool mipmap)
 		{
 			ReadPngSize(png);
-		}
-
-		public Texture2D(string file, bool mipmap)
-		{
-			ReadPngSize(File.ReadAllBytes(file));
 		}
 
 		private void ReadPngSize(byte[] png)

@@ -85,6 +85,8 @@ namespace HauntTheHouse.Tests
 			TownScene town = Town.ContinueNewGame();
 			Game.Frames(30);
 
+			// past the clock tower's right edge, in its own building
+			GhostManager.instance.ghostLookup[Ghost.GHOST_NURSE].position = new Vector2(1000, 0);
 			Game.Press(GamePadButtons.L);
 			Game.Frames(80);
 

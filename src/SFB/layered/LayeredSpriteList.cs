@@ -9,7 +9,6 @@ namespace SFB.layered
 	public class LayeredSpriteList : Node
 	{
 		public List<TextureSpriteLayer> layerList = new List<TextureSpriteLayer>();
-		public TextureInfo textureInfo;
 		
 		public LayeredSpriteList (string textureName) : this(TextureManager.GetMap(textureName).textureInfo)
 		{
@@ -17,7 +16,6 @@ namespace SFB.layered
 		
 		public LayeredSpriteList (TextureInfo textureInfo)
 		{
-			this.textureInfo = textureInfo;
 		}
 		
 		public void AddLayer(TextureSpriteLayer layer)

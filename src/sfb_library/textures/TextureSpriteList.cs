@@ -6,11 +6,8 @@ namespace SFB.textures
 	// a node holding TextureSprites of one texture as its children
 	public class TextureSpriteList : Node
 	{
-		public TextureInfo TextureInfo;
-		
 		public TextureSpriteList (TextureInfo textureInfo)
 		{
-			TextureInfo = textureInfo;
 		}
 	}
 }

@@ -99,8 +99,11 @@ namespace HauntTheHouse
 			currentBuilding.Update (dt);
 			
 			Ghost ghost = GhostManager.instance.ghost;
+			// a ghost switched to in another building does not steer this one
+			bool ghostHere = ghost.building == currentBuilding;
 			
-			camera.Follow (ghost.position);
+			if (ghostHere)
+				camera.Follow (ghost.position);
 			townContainer.Position = -camera.Position;
 			townContainer.Scale = camera.Scale;
 			
@@ -110,11 +113,11 @@ namespace HauntTheHouse
 			
 			// the controlled ghost floats out of the building, into the next one along
 			int index = Array.IndexOf (_buildings, currentBuilding);
-			if (ghost.position.X < currentBuilding.camBounds.Left - screenSize.X * 0.5f && index > 0) {
+			if (ghostHere && ghost.position.X < currentBuilding.camBounds.Left - screenSize.X * 0.5f && index > 0) {
 				GoToBuilding (_buildings[index - 1], 1);
 				return;
 			}
-			if (ghost.position.X > currentBuilding.camBounds.Right + screenSize.X * 0.5f && index < _buildings.Length - 1) {
+			if (ghostHere && ghost.position.X > currentBuilding.camBounds.Right + screenSize.X * 0.5f && index < _buildings.Length - 1) {
 				GoToBuilding (_buildings[index + 1], -1);
 				return;
 			}
