@@ -218,7 +218,7 @@ namespace DataGen
 			walls.Pos("wall", def.right, bottom - 10, 20 / 32f, (top - bottom + 10) / 32f);
 			for (int i = 0; i < def.blackBoxes.Length; i++)
 			{
-				walls.Pos(def.blackBoxes[i], def.left + width * i / def.blackBoxes.Length, bottom - 74, width / def.blackBoxes.Length / 64f, 1);
+				walls.Pos(def.blackBoxes[i], def.left + width * i / def.blackBoxes.Length, bottom - 74, width / (float)def.blackBoxes.Length / 64f, 1);
 			}
 
 			// buildingData.bub

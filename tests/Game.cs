@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Sce.PlayStation.Core;
+using Sce.PlayStation.Core.Audio;
 using Sce.PlayStation.Core.Input;
 using Sce.PlayStation.HighLevel.GameEngine2D;
 using Sce.PlayStation.HighLevel.GameEngine2D.Base;
@@ -77,6 +79,12 @@ namespace HauntTheHouse.Tests
 				}
 			}
 			throw new Exception("no " + typeof(T).Name + " after " + maxFrames + " frames, running: " + Director.Instance.CurrentScene.GetType().Name);
+		}
+
+		// the player of the music that AudioManager plays, or null
+		public static BgmPlayer Music
+		{
+			get { return (BgmPlayer)typeof(AudioManager).GetField("_musicPlayer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null); }
 		}
 
 		public static void DeleteSave()

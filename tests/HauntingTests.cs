@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using System.Globalization;
+using System.Reflection;
+using System.Xml;
 using Xunit;
 using Sce.PlayStation.Core;
 using Sce.PlayStation.Core.Input;
@@ -7,7 +10,9 @@ using Haunter.ghosts;
 using Haunter.hauntables;
 using Haunter.hud;
 using Haunter.people;
+using SFB.audio;
 using SFB.layered;
+using SFB.memory;
 
 namespace HauntTheHouse.Tests
 {
@@ -103,6 +108,32 @@ namespace HauntTheHouse.Tests
 			Game.Frames(30, GamePadButtons.Right);
 			Assert.True(hauntable.position.X > x + 5);
 			Assert.Equal(1, museum.stats.hauntsUsed);
+
+			// the move sound's memory is given back when it stops
+			Game.Frame();
+			FieldInfo resourceBytes = typeof(MemoryManager).GetField("_resourceBytes", BindingFlags.Static | BindingFlags.NonPublic);
+			object bytes = resourceBytes.GetValue(null);
+			AudioManager.PlayShortSound(hauntable.moveSound, true, 1f);
+			Assert.NotEqual(bytes, resourceBytes.GetValue(null));
+			AudioManager.StopShortSound(hauntable.moveSound);
+			Assert.Equal(bytes, resourceBytes.GetValue(null));
+		}
+
+		[Fact]
+		public void PowersReadTheirDecimalsTheSameInEveryCulture()
+		{
+			XmlDocument power = new XmlDocument();
+			power.LoadXml("<power id=\"1\" name=\"rattle\" sound=\"bell\" delay=\"0\" level=\"12.5\" strength=\"30\" volume=\"0.5\" length=\"30\"/>");
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Assert.Equal(12.5f, new HauntPower(power.DocumentElement).level);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]

@@ -138,6 +138,11 @@ namespace HauntTheHouse.Tests
 			layout.SetNumber("$scared", 2, 40, false);
 			Assert.Equal(5, layout.GetVariable("$scared1"));
 			Assert.Equal(1, layout.GetVariable("$scared2"));
+			layout.SetNumber("$scared", 2, 7, true);
+			Assert.Equal(0, layout.GetVariable("$scared1"));
+			layout.SetNumber("$scared", 2, 10, true);
+			Assert.Equal(2, layout.GetVariable("$scared1"));
+			Assert.Equal(1, layout.GetVariable("$scared2"));
 		}
 
 		[Fact]

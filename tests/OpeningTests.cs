@@ -51,6 +51,8 @@ namespace HauntTheHouse.Tests
 
 			Assert.InRange(frames, 1000, 1999);
 			Assert.IsType<LoadingScene>(Director.Instance.CurrentScene);
+			// the intro destroyed the title's music as it played, and so stopped it
+			Assert.Null(Game.Music);
 			Game.RunUntil<TutorialScene>();
 		}
 

@@ -5,6 +5,7 @@ using Haunter.buildings;
 using Haunter.ghosts;
 using Sce.PlayStation.Core;
 using Sce.PlayStation.Core.Input;
+using SFB.audio;
 
 namespace HauntTheHouse.Tests
 {
@@ -116,6 +117,20 @@ namespace HauntTheHouse.Tests
 			Game.RunUntil<FinalScene>();
 			Game.Press(GamePadButtons.Cross);
 			Game.RunUntil<TitleScene>(1);
+
+			// the final scene stopped the title's music and the title plays it again; a destroyed track plays once made again
+			Assert.NotNull(Game.Music);
+			AudioManager.SetMusicVolume(1);
+			Assert.Equal(0.8f, Game.Music.Volume);
+			AudioManager.DestroyMusic("music/mp3/menu");
+			AudioManager.PlayMusic("music/mp3/menu");
+			Assert.Null(Game.Music);
+			AudioManager.CreateMusic("music/mp3/menu");
+			AudioManager.PlayMusic("music/mp3/menu");
+			object menu = Game.Music;
+			Assert.NotNull(menu);
+			AudioManager.PlayMusic("music/mp3/menu");
+			Assert.Same(menu, Game.Music);
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using System.Globalization;
 
 namespace SFB.tools
 {
@@ -24,7 +25,7 @@ namespace SFB.tools
 			if (val == "") {
 				return 0;	
 			}
-			return Single.Parse (val);
+			return Single.Parse (val, CultureInfo.InvariantCulture);
 		}
 	
 		public static float[] AttrFloatList (this XmlNode node, string name)
@@ -32,7 +33,7 @@ namespace SFB.tools
 			string[] strs = node.Attributes [name].Value.Split (','); 
 			float[] fs = new float[strs.Length]; 
 			for (int i = 0; i < strs.Length; i++) { 
-				fs [i] = Single.Parse (strs [i]);
+				fs [i] = Single.Parse (strs [i], CultureInfo.InvariantCulture);
 			} 
 			return fs;
 		}

@@ -45,11 +45,10 @@ namespace SFB.files
 		
 		public void LoadPackage(string filePath) 
 		{
-			FileStream fs = File.OpenRead("/Application/resources/" + filePath);
-			
-			fs.Read(_fileBytes, 0, (int)fs.Length);
-			
-			fs.Dispose();
+			using (FileStream fs = File.OpenRead("/Application/resources/" + filePath)) {
+				fs.Read(_fileBytes, 0, (int)fs.Length);
+				fs.Dispose();
+			}
 			
 			_fileLookup = new Dictionary<string, FileData>();
 			

@@ -392,7 +392,7 @@ namespace Haunter.people
 			while (cap-- > 0 && room.roomID == RoomID)
 				room = building.roomList.PickRandom<BuildingRoom>();
 
-			if (cap <= 0)
+			if (cap < 0)
 				throw new Exception("While Loop Too Long");
 			
 			buildings.graph.BuildingVert item = room.verts.PickRandom<buildings.graph.BuildingVert>();

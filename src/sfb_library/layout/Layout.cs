@@ -105,6 +105,9 @@ namespace SFB.layout
 				layouts[k + 1] = new Layout(reader, layoutTextureName);
 			}
 			
+			reader.Dispose ();
+			stream.Dispose ();
+			
 			return layouts;
 		}
 
@@ -586,6 +589,7 @@ namespace SFB.layout
 				}
 				else
 				{
+					leadingZerosOver = true;
 					SetVariable (name + d, num2 + 1);
 				}
 			}

@@ -102,10 +102,13 @@ namespace SFB.textures
 		
 		public static void TraceTextures ()
 		{
-			System.Console.WriteLine ("TextureManager.TraceTextures: " + _textureMaps.Count);
-			foreach (KeyValuePair<string, TextureMap> kvp in _textureMaps)
+			lock (_textureMaps)
 			{
-				System.Console.WriteLine ("TextureManager.TraceTextures: \t" + kvp.Key);
+				System.Console.WriteLine ("TextureManager.TraceTextures: " + _textureMaps.Count);
+				foreach (KeyValuePair<string, TextureMap> kvp in _textureMaps)
+				{
+					System.Console.WriteLine ("TextureManager.TraceTextures: \t" + kvp.Key);
+				}
 			}
 		}
 	}

@@ -34,7 +34,7 @@ namespace Haunter.people
 			player = animation.CreatePlayer ();
 			Randomise();
 			
-			Random rnd = new Random((int)DateTime.Now.Ticks);
+			Random rnd = MathsTools.rnd;
 			SetMainSequence("Still", 0);
 			SetFace("talk", rnd.Next(1, 20));
 			SetLegs("stand", 0);

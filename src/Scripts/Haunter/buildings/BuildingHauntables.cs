@@ -70,6 +70,7 @@ namespace Haunter.buildings
 					
 					while (powerID < numPowers)
 					{
+						int powersFound = powerID;
 						for(int j = 0; j < numPowers; j++)
 						{
 							XmlNode powerNode = powerNodes[j];
@@ -81,6 +82,7 @@ namespace Haunter.buildings
 								powerID++;
 							}
 						}
+						if(powersFound == powerID) break;
 					}
 					
 					hauntable.building = building;

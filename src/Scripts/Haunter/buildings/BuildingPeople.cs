@@ -46,7 +46,7 @@ namespace Haunter.buildings
 					person.currentVert = building.graph.verts.PickRandom();
 				}
 				
-				if(attempt <= 0) throw new System.Exception("While Loop Too Long");
+				if(attempt < 0) throw new System.Exception("While Loop Too Long");
 				
 				person.currentVertPosition = person.currentVert.length *
 					MathsTools.rndf.NextFloat0_1();

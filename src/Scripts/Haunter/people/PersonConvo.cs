@@ -41,13 +41,13 @@ namespace Haunter.people
 			vert = personTalking.currentVert;
 			_center = personTalking.currentVertPosition;
 			
-			memberPositions.Add(_center);
-			
 			for(int i = 0; i < membersNum; i++)
 			{
 				if(i == personTalkingMemberID) continue;
 				PickPos(i);
 			}
+			
+			memberPositions.Insert(personTalkingMemberID, _center);
 			
 			
 		}

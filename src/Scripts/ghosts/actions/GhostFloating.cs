@@ -201,7 +201,7 @@ namespace Haunter.ghosts.actions
 					{ //and is now over nothing, display hud
 						_ghost.building.hud.OutHauntable();
 					}
-					else if(temp != null && _overHauntable != null)
+					else if(temp != null && _overHauntable != null && temp != _overHauntable)
 					{
 						_ghost.building.hud.OutHauntable();
 						_ghost.building.hud.OverHauntable(temp);

@@ -104,7 +104,7 @@ namespace HauntTheHouse
 			byte[] buffer = ms.GetBuffer();
 
 			using (FileStream fs = File.Open("/Documents/savedata.sav", FileMode.Create)){
-				fs.Write(buffer, 0, buffer.Length);
+				fs.Write(buffer, 0, (int)ms.Length);
 				fs.Close();
 			}
 			

@@ -41,6 +41,7 @@ namespace Haunter.hauntables.actions
 		{
 			_isHaunting = false;
 			_hauntCount = 0;
+			_wasMoving = false;
 			state = STATE_STILL;
 		}
 		
@@ -134,17 +135,17 @@ namespace Haunter.hauntables.actions
 							}
 						}
 						if (powers.Count > 0) {
-							if (Input2.GamePad0.Circle.Press && powers [0].level <= hauntable.building.stats.atmosphere) {
+							if (Input2.GamePad0.Circle.Press && (hauntable.building.stats == null || powers [0].level <= hauntable.building.stats.atmosphere)) {
 								Haunt (powers [0]);	
 							}
 						}
 						if (powers.Count > 1) {
-							if (Input2.GamePad0.Triangle.Press && powers [1].level <= hauntable.building.stats.atmosphere) {
+							if (Input2.GamePad0.Triangle.Press && (hauntable.building.stats == null || powers [1].level <= hauntable.building.stats.atmosphere)) {
 								Haunt (powers [1]);	
 							}
 						}
 						if (powers.Count > 2) {
-							if (Input2.GamePad0.Square.Press && powers [2].level <= hauntable.building.stats.atmosphere) {
+							if (Input2.GamePad0.Square.Press && (hauntable.building.stats == null || powers [2].level <= hauntable.building.stats.atmosphere)) {
 								Haunt (powers [2]);	
 							}
 						}

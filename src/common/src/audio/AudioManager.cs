@@ -33,6 +33,7 @@ namespace SFB.audio
 
         private static Dictionary<string, Sound> _shortSoundInstances = new Dictionary<string, Sound>();
         private static Dictionary<string, SoundPlayer> _shortSoundPlayers = new Dictionary<string, SoundPlayer>();
+        private static Dictionary<string, int> _shortSoundBytes = new Dictionary<string, int>();
 
         #region Music
 
@@ -103,7 +104,6 @@ namespace SFB.audio
         {
             if (file != _playingMusicFile)
             {
-                _playingMusicFile = file;
                 AudioManager.PlayMusicInternal(file, volume);
             }
         }
@@ -127,12 +127,18 @@ namespace SFB.audio
                 return;
             }
 
+            if (_musicIDs.ContainsKey(file) == false)
+            {
+                return;
+            }
+
             int instanceID = _musicIDs[file];
             Bgm bgm = _musicInstances[instanceID];
             _musicPlayer = bgm.CreatePlayer();
             _musicPlayer.Volume = volume * masterVolume * 0.8f;
             _musicPlayer.Loop = loopMusic;
             _musicPlayer.Play();
+            _playingMusicFile = file;
         }
 
         public static void StopMusic()
@@ -144,13 +150,14 @@ namespace SFB.audio
                 _musicPlayer.Dispose();
                 _musicPlayer = null;
             }
+            _playingMusicFile = "";
         }
 
         public static void SetMusicVolume(float volume)
         {
             if (_musicPlayer != null)
             {
-                _musicPlayer.Volume = volume * masterVolume;
+                _musicPlayer.Volume = volume * masterVolume * 0.8f;
             }
         }
 
@@ -159,6 +166,11 @@ namespace SFB.audio
             if (musicID == 0)
             {
                 return;
+            }
+
+            if (_musicFiles.ContainsKey(musicID) && _musicFiles[musicID] == _playingMusicFile)
+            {
+                StopMusic();
             }
 
             //Destroy in the instance mananger
@@ -441,6 +453,7 @@ namespace SFB.audio
 
             _shortSoundInstances[file] = sound;
             _shortSoundPlayers[file] = soundPlayer;
+            _shortSoundBytes[file] = soundBytes.Length;
         }
 
         public static void StopShortSound(string file)
@@ -456,6 +469,8 @@ namespace SFB.audio
             {
                 _shortSoundInstances[file].Dispose();
                 _shortSoundInstances.Remove(file);               
+                MemoryManager.ReportResourceUnload(_shortSoundBytes[file]);
+                _shortSoundBytes.Remove(file);
             }
         }
 

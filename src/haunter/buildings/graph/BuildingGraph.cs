@@ -259,7 +259,7 @@ namespace Haunter.buildings.graph
             {
                 pathTail = pathTail.next;
             }
-            if(tailCount <= 0) throw new Exception("While Loop Too Long");
+            if(tailCount < 0) throw new Exception("While Loop Too Long");
             if(pathTail.next == null ||
                !((pathTail.node == goalVert.node1 && pathTail.next.node == goalVert.node2) ||
                  (pathTail.node == goalVert.node2 && pathTail.next.node == goalVert.node1)   ))

@@ -126,7 +126,7 @@ namespace Haunter.buildings.graph
 				bgp = GetRandomPosition(verts);
 			}
 			
-			if(attempts <= 0) throw new System.Exception("While Loop Too Long");
+			if(attempts < 0) throw new System.Exception("While Loop Too Long");
 			
 			return bgp;
 		}
