@@ -5,7 +5,7 @@ using SFB.textures;
 
 namespace HauntTheHouse
 {
-    // the other half of the ending: each haunted building in turn with its results, then the clock tower
+    // the ending's results: each haunted building in turn with its results, then the clock tower
     public partial class EndingScene
     {
         const float RESULTS_TIME = 3.0f;

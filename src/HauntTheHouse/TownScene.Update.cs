@@ -15,7 +15,7 @@ using Haunter.ghosts;
 
 namespace HauntTheHouse
 {
-	// the other half of the town: the scene's start, its update and the move from one building to the next
+	// the town scene's start, its update and the move from one building to the next
 	public partial class TownScene
 	{
 		const int GHOST_SWITCH_FRAMES = 30;

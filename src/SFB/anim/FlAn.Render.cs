@@ -5,7 +5,7 @@ using SFB.textures;
 
 namespace SFB.anim
 {
-	// the rendering half of FlAn: a frame's six values are an affine transform, a b c d in thousandths and tx ty in pixels
+	// FlAn's rendering: a frame's six values are an affine transform, a b c d in thousandths and tx ty in pixels
 	public partial class FlAn
 	{
 		public FlAn(string animFilename): this(animFilename, true, 0) {
