@@ -30,7 +30,7 @@ namespace Haunter.buildings
 			
 			XmlNodeList list = backgroundData.ChildNodes;
 			for (int a = 0; a < list.Count; a++) {
-				XmlNode node = (XmlNode)list[a];
+				XmlNode node = list[a];
 				string name = node.AttrString ("name");
 				if (name == "walls") {
 					wallsLayout = new Layout (node, building.buildingName + "Graphics");

@@ -105,20 +105,20 @@ namespace Haunter.buildings
 			
 			for(int a = 0; a < numHaunts; a++)
 			{
-				int type = (int)reader.ReadByte();
-				int numInstances = (int)reader.ReadByte();
+				int type = reader.ReadByte();
+				int numInstances = reader.ReadByte();
 				string name = reader.ReadString();
 
-				int moveType = (int)reader.ReadByte();
+				int moveType = reader.ReadByte();
 				bool isSolid = reader.ReadByte() == 1;
 				
-				float moveStrength = (float)reader.ReadByte();
+				float moveStrength = reader.ReadByte();
 				string moveSound =  reader.ReadString();
 				
 				reader.ReadByte();
 
 				Vector2 center = new Vector2(0);
-				center.X =(float)reader.ReadInt16();
+				center.X = reader.ReadInt16();
 				center.Y = reader.ReadInt16();
 				
 				int numPowers = reader.ReadInt16();
@@ -131,7 +131,7 @@ namespace Haunter.buildings
 				
 				for(int i = 0; i < numPowers; i++)
 				{
-					int id = (int)reader.ReadByte();
+					int id = reader.ReadByte();
 					powers[id] = new HauntPower(id, reader);
 				}
 				

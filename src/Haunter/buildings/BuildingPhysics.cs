@@ -153,7 +153,7 @@ namespace Haunter.buildings {
 				var pos = new Vector2(0);
 				pos.X = (reader.ReadInt16() / 20f) / _scale;
 				pos.Y = (reader.ReadInt16() / 20f) / _scale;
-				this.hauntableRooms[physicsID] = (int)reader.ReadInt16();
+				this.hauntableRooms[physicsID] = reader.ReadInt16();
 				
 				addCompoundFromBytes(reader, HAUNTABLE, 1, pos, physicsID, hauntableShapeIDs, hauntableBodyIDs, hauntableCOMs);
 			}	

@@ -111,7 +111,7 @@ namespace Haunter.ghosts
 			
 			//generate face animations once, if they don't already exist
 			if(_faceAnims == null)
-				_faceAnims = new FlAn("ghost/ghostAnims.flan",true,(short)30);
+				_faceAnims = new FlAn("ghost/ghostAnims.flan",true,30);
 				
 			//create one player per ghost
 			_facePlayer = _faceAnims.CreatePlayer();

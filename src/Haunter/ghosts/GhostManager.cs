@@ -51,7 +51,7 @@ namespace Haunter.ghosts
 		}
 		
 		public void DestroyGhosts() {
-			for (int i = 0, l =(int)ghostList.Count; i < l; ++i) {
+			for (int i = 0, l = ghostList.Count; i < l; ++i) {
 				ghostList[i].Dispose();	
 			}
 			
@@ -71,13 +71,13 @@ namespace Haunter.ghosts
 		public void Load() {
 			TextureManager.GetMap("ghosts").LoadTexture();
 			
-			for (int i = 0, l =(int)ghostList.Count; i < l; ++i) {
+			for (int i = 0, l = ghostList.Count; i < l; ++i) {
 				ghostList[i].Load();
 			}
 		}
 
 		public void Unload() {
-			for (int i = 0, l =(int)ghostList.Count; i < l; ++i) {
+			for (int i = 0, l = ghostList.Count; i < l; ++i) {
 				ghostList[i].Unload();
 			}
 			

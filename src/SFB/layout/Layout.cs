@@ -120,7 +120,7 @@ namespace SFB.layout
 			if (scale == 0)
 				scale = 1;
 			
-			scale = 1 / (float)scale;
+			scale = 1 / scale;
 			
 			int layer = 0;
 			
@@ -269,7 +269,7 @@ namespace SFB.layout
 			else
 				scale = s / 1000.0f;
 			
-			scale = 1 / (float)scale;
+			scale = 1 / scale;
 			
 			int layer = 0;
 			

@@ -28,7 +28,7 @@ namespace SFB.memory
 		
 		private static string ToDP(float num, int dp)
 		{
-			float error = FMath.Pow(10.0f,-(float)dp);
+			float error = FMath.Pow(10.0f,-dp);
 			
 			if(num < error && num > -error)
 			{

@@ -8,7 +8,7 @@ namespace SFB.tools
 	{
 		public static bool HasAttr (this XmlNode node, string name)
 		{
-			XmlAttribute attr = (XmlAttribute)node.Attributes [name];
+			XmlAttribute attr = node.Attributes [name];
 			if (attr == null) {
 				return false;	
 			}
@@ -17,7 +17,7 @@ namespace SFB.tools
 		
 		public static float AttrFloat (this XmlNode node, string name)
 		{
-			XmlAttribute attr = (XmlAttribute)node.Attributes [name];
+			XmlAttribute attr = node.Attributes [name];
 			if (attr == null) {
 				return 0;	
 			}
