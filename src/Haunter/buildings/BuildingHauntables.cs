@@ -65,7 +65,7 @@ namespace Haunter.buildings
 					if(building.stats != null)
 					{
 						building.stats.hauntsTotal += numPowers;
-						if(hauntable.moveType != 0) building.stats.hauntsTotal++;
+						if(hauntable.moveType != Hauntable.MOVE_NONE) building.stats.hauntsTotal++;
 					}
 					
 					while (powerID < numPowers)
@@ -147,7 +147,7 @@ namespace Haunter.buildings
 					if(building.stats != null) 
 					{
 						building.stats.hauntsTotal += numPowers;
-						if(hauntable.moveType != 0) building.stats.hauntsTotal++;
+						if(hauntable.moveType != Hauntable.MOVE_NONE) building.stats.hauntsTotal++;
 					}
 					
 					for(int j = 0; j < numPowers; j++)

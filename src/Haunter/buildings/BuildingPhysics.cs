@@ -251,7 +251,7 @@ namespace Haunter.buildings {
 			foreach(var bodyID in this.hauntableBodyIDs[hauntable.physicsID])
 			{
 				var body = this.sceneBodies[bodyID];
-				if (hauntable.moveType == 0)
+				if (hauntable.moveType == Hauntable.MOVE_NONE)
 				{
 					body.mass = 1.0E+37f;
 					body.SetBodyStatic();
@@ -260,7 +260,7 @@ namespace Haunter.buildings {
 				{
 					body.GroupFilter = 2; // doesn't collide with ghost
 				}
-				if (hauntable.moveType == 3)
+				if (hauntable.moveType == Hauntable.MOVE_SWING)
 				{
 					this.addSwingJoint((int)bodyID, (int)roomBodyIDs[hauntable.roomID][0], body.position - hauntable.offset / _scale);
 					body.GroupFilter = 1;
@@ -299,7 +299,7 @@ namespace Haunter.buildings {
 					Hauntable hauntable = hauntPair.Value;
 					uint bodyID = hauntableBodyIDs[hauntID][0];
 					PhysicsBody body = this.sceneBodies[bodyID];
-					if (hauntable.moveType == 1)
+					if (hauntable.moveType == Hauntable.MOVE_SIDE)
 					{
 						body.AngularVelocity = 0;
 						body.Rotation = 0;

@@ -106,7 +106,7 @@ namespace Haunter.hud
 		}
 		
 		protected void UpdatePowers() {
-			if (_currentHauntable.moveType == 0) {
+			if (_currentHauntable.moveType == Hauntable.MOVE_NONE) {
 				if (_currentHauntable.haunting.powers.Count >= 1) {
 					SetPower("$power1", _currentHauntable.haunting.powers[0], 1);
 				}

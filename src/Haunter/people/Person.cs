@@ -183,7 +183,7 @@ namespace Haunter.people
 		protected int _fearSimple = 0;
 		protected int _fearCount = 0;
 
-		public bool OnLadder { get { return currentVert.type == 4; } }
+		public bool OnLadder { get { return currentVert.type == buildings.graph.BuildingVert.LADDER; } }
 
 		public Vector2 EyePosition { get { return position + _eyeHeight; } }
 
@@ -308,7 +308,7 @@ namespace Haunter.people
 				Vector2 pos = currentVert.GetVector2(currentVertPosition);
 				position.X = pos.X;
 				position.Y = pos.Y;
-				if (currentVert.type == 4)
+				if (currentVert.type == buildings.graph.BuildingVert.LADDER)
 				{
 					if (display.flipped) position.X += 10;
 					else position.X -= 10;

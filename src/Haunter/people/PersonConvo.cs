@@ -177,7 +177,7 @@ namespace Haunter.people
 			
 			personTalking.lookingAt = members[newID].EyePosition;
 			
-			if(personTalking.Fear < 20)
+			if(personTalking.Fear < Person.FEAR_NERVOUS)
 			{
 				if(MathsTools.FlipCoin())
 				{

@@ -91,25 +91,25 @@ namespace Haunter.buildings.graph
             for(int i = 0; i < connectionIDs.Length; i++)
             {
                 string connectionStr = connectionIDs[i];
-                int connectionType = 1;// default (world) surface
-                if(connectionStr[0] == 't') // Ceiling is top
+                int connectionType = BuildingVert.FLOOR;
+                if(connectionStr[0] == 't')
                 {
-                    connectionType = 5;
+                    connectionType = BuildingVert.TELEPORT;
                     connectionStr = connectionStr.Substring(1);
                 }
-                else if(connectionStr[0] == 'f') // Floor
+                else if(connectionStr[0] == 'f')
                 {
-                    connectionType = 2;
+                    connectionType = BuildingVert.STAIRS_FRONT;
                     connectionStr = connectionStr.Substring(1);
                 }
-                else if(connectionStr[0] == 'b') // interiorWall is brown
+                else if(connectionStr[0] == 'b')
                 {
-                    connectionType = 3;
+                    connectionType = BuildingVert.STAIRS_BACK;
                     connectionStr = connectionStr.Substring(1);
                 }
-                else if(connectionStr[0] == 'l') // supported ledge is light brown
+                else if(connectionStr[0] == 'l')
                 {
-                    connectionType = 4;
+                    connectionType = BuildingVert.LADDER;
                     connectionStr = connectionStr.Substring(1);
                 }
                 int connectionID = int.Parse(connectionStr);
@@ -197,19 +197,19 @@ namespace Haunter.buildings.graph
                 BuildingNode connection = node.connections[i];
                 switch (node.vertLookup[connection].type)
                 {
-                    case 1:
+                    case BuildingVert.FLOOR:
                         _drawHelpers.SetColor(Colors.Red);
                     break;
-                    case 2:
+                    case BuildingVert.STAIRS_FRONT:
                         _drawHelpers.SetColor(Colors.Blue);
                     break;
-                    case 3:
+                    case BuildingVert.STAIRS_BACK:
                         _drawHelpers.SetColor(Colors.Blue);
                     break;
-                    case 4:
+                    case BuildingVert.LADDER:
                         _drawHelpers.SetColor(Colors.Yellow);
                     break;
-                    case 5:
+                    case BuildingVert.TELEPORT:
                         _drawHelpers.SetColor(Colors.Green);
                     break;
                 }

@@ -61,7 +61,7 @@ namespace Haunter.hauntables.actions
 			reset ();
 			AudioManager.StopShortSound (hauntable.moveSound);
 			hauntable.Unhaunt ();
-			hauntable.DisplayState = 0;
+			hauntable.DisplayState = Hauntable.DISPLAY_NORMAL;
 			AudioManager.PlaySound (_ghost.unpossessSound, false, 1f);
 			_ghost.haunting = false;
 		}
@@ -90,7 +90,7 @@ namespace Haunter.hauntables.actions
 							return;	
 						}
 						
-						if (hauntable.moveType > 0) {
+						if (hauntable.moveType > Hauntable.MOVE_NONE) {
 							if (Input2.GamePad0.Right.Down) {
 								hauntable.force.X += accelX;
 								_moveKeyDown = true;
@@ -104,7 +104,7 @@ namespace Haunter.hauntables.actions
 								hauntable.force.X += accelX * Input2.GamePad0.AnalogLeft.X;
 							}
 						}
-						if (hauntable.moveType == 2) {
+						if (hauntable.moveType == Hauntable.MOVE_FLOAT) {
 							if (Input2.GamePad0.Up.Down) {
 								hauntable.force.Y += accelY;
 								_moveKeyDown = true;
@@ -181,25 +181,25 @@ namespace Haunter.hauntables.actions
 				
 				switch (state) {
 				case STATE_NORMAL:
-					hauntable.DisplayState = 0;
+					hauntable.DisplayState = Hauntable.DISPLAY_NORMAL;
 					break;
 				case STATE_STILL:
-					hauntable.DisplayState = 1;
+					hauntable.DisplayState = Hauntable.DISPLAY_POSSESSED;
 					break;
 				case STATE_MOVING:
-					hauntable.DisplayState = _moveKeyDown ? 2 : 1;
+					hauntable.DisplayState = _moveKeyDown ? Hauntable.DISPLAY_MOVING : Hauntable.DISPLAY_POSSESSED;
 					break;
 				case STATE_FLOATING:
-					hauntable.DisplayState = _moveKeyDown ? 3 : 1;
+					hauntable.DisplayState = _moveKeyDown ? Hauntable.DISPLAY_FLOATING : Hauntable.DISPLAY_POSSESSED;
 					break;
 				case STATE_HAUNTING_FIRST:
-					hauntable.DisplayState = 4;
+					hauntable.DisplayState = Hauntable.DISPLAY_HAUNTING_FIRST;
 					break;			
 				case STATE_HAUNTING_SECOND:
-					hauntable.DisplayState = 5;
+					hauntable.DisplayState = Hauntable.DISPLAY_HAUNTING_SECOND;
 					break;	
 				case STATE_HAUNTING_THIRD:
-					hauntable.DisplayState = 6;
+					hauntable.DisplayState = Hauntable.DISPLAY_HAUNTING_THIRD;
 					break;	
 				}
 				
@@ -215,13 +215,13 @@ namespace Haunter.hauntables.actions
 				bool hasState = false;
 				switch (power.powerID) {
 				case 1:
-					hasState = hauntable.HasDisplayState (4);
+					hasState = hauntable.HasDisplayState (Hauntable.DISPLAY_HAUNTING_FIRST);
 					break;
 				case 2:
-					hasState = hauntable.HasDisplayState (5);
+					hasState = hauntable.HasDisplayState (Hauntable.DISPLAY_HAUNTING_SECOND);
 					break;
 				case 3:
-					hasState = hauntable.HasDisplayState (6);
+					hasState = hauntable.HasDisplayState (Hauntable.DISPLAY_HAUNTING_THIRD);
 					break;
 				}
 				if (hasState) {

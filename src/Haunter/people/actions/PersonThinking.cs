@@ -1,5 +1,6 @@
 using Sce.PlayStation.Core;
 using Haunter.common;
+using Haunter.buildings.graph;
 using SFB.geom;
 using SFB.tools;
 using HauntTheHouse;
@@ -47,7 +48,7 @@ namespace Haunter.people.actions
 		{
 			get
 			{
-				if ( person.Fear < 20 )
+				if ( person.Fear < Person.FEAR_NERVOUS )
 				{
 					if ( state == STATE_TALKING )
 						return EMOTION_CALM_TALK;
@@ -55,7 +56,7 @@ namespace Haunter.people.actions
 					return EMOTION_CALM;
 				}
 
-				if ( person.Fear < 40 )
+				if ( person.Fear < Person.FEAR_SCARED )
 				{
 					if ( state == STATE_TALKING )
 						return EMOTION_NERVOUS_TALK;
@@ -63,12 +64,12 @@ namespace Haunter.people.actions
 					return EMOTION_NERVOUS;
 				}
 
-				if ( person.Fear < 60 )
+				if ( person.Fear < Person.FEAR_PANICKED )
 				{
 					return EMOTION_SCARED;
 				}
 
-				if ( person.Fear < 90 )
+				if ( person.Fear < Person.FEAR_FREAKED )
 				{
 					return EMOTION_PANICKED;
 				}
@@ -140,7 +141,7 @@ namespace Haunter.people.actions
 			if ( ++_displayCount >= 5 )
 			{
 				_displayCount = 0;
-				if ( person.currentVert.type == 4 )
+				if ( person.currentVert.type == BuildingVert.LADDER )
 				{
 					person.display.SetLegs(ACTION_CLIMB);
 					person.display.SetHands(ACTION_CLIMB);
@@ -150,7 +151,7 @@ namespace Haunter.people.actions
 				if ( person.speed > 1 )
 					person.display.flipped = ( person.direction == -1 );
 
-				bool calmer = person.Fear < 20;
+				bool calmer = person.Fear < Person.FEAR_NERVOUS;
 				person.display.SetFace(Emotion);
 
 				if ( person.isShocked )
@@ -276,7 +277,7 @@ namespace Haunter.people.actions
 				}
 				else
 				{
-					if ( person.Fear >= 40 )
+					if ( person.Fear >= Person.FEAR_SCARED )
 					{
 						person.speed += person.runningAccel;
 					}
