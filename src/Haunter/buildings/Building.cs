@@ -270,13 +270,13 @@ namespace Haunter.buildings
 		
 		private void SetupPhysics(BinaryReader reader)
 		{
-			int lineDataLength = reader.ReadInt16();
-			int polygonDataLength = reader.ReadInt16();
-			int circleDataLength = reader.ReadInt16();
-			if(lineDataLength+polygonDataLength+circleDataLength > 0)
+			int numHaunts = reader.ReadInt16();
+			int numWalls = reader.ReadInt16();
+			int numRooms = reader.ReadInt16();
+			if(numHaunts+numWalls+numRooms > 0)
 			{
 				physics = BuildingPhysics.GetFromPool();
-				physics.StartScene(lineDataLength, polygonDataLength, circleDataLength, reader, this);
+				physics.StartScene(numHaunts, numWalls, numRooms, reader, this);
 			}
 		}
 		

@@ -252,9 +252,9 @@ namespace Haunter.buildings
 				float scale = camera.Scale.X;
 				
 				float left = -200;
-				float top = -200;
-				float bottom = screenSz.X * camera.Scale.X + 200;
-				float right = screenSz.Y * camera.Scale.Y + 200;
+				float bottom = -200;
+				float right = screenSz.X * camera.Scale.X + 200;
+				float top = screenSz.Y * camera.Scale.Y + 200;
 
 				for(int i = 0, c = hauntableList.Count; i < c; i++)
 				{
@@ -264,7 +264,7 @@ namespace Haunter.buildings
 						float px = viewPos.X + h.position.X * scale;
 						float py = viewPos.Y + h.position.Y * scale;
 						
-						if(px < left || py < top || px > bottom || py > right)
+						if(px < left || py < bottom || px > right || py > top)
 						{
 							h.unhauntedGraphic.Visible = false;
 						}

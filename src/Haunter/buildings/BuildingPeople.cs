@@ -198,9 +198,9 @@ namespace Haunter.buildings
 				float scale = camera.Scale.X;
 				
 				float left = -50;
-				float top = -100;
-				float bottom = screenSz.X * camera.Scale.X + 50;
-				float right = screenSz.Y * camera.Scale.Y + 100;
+				float bottom = -100;
+				float right = screenSz.X * camera.Scale.X + 50;
+				float top = screenSz.Y * camera.Scale.Y + 100;
 
 				for(int i = 0, c = personList.Count; i < c; i++)
 				{
@@ -209,7 +209,7 @@ namespace Haunter.buildings
 					float px = viewPos.X + p.position.X * scale;
 					float py = viewPos.Y + p.position.Y * scale;
 					
-					if(px < left || py < top || px > bottom || py > right)
+					if(px < left || py < bottom || px > right || py > top)
 					{
 						p.display.visible = false;
 					}

@@ -353,18 +353,18 @@ namespace Haunter.people
 			if (_fear >= FEAR_SCARED && lastScaredBy != null && RoomID == lastScaredBy.roomID)
 			{
 				Rect sharedRect = building.roomLookup[RoomID].bounds.Clone();
-				if (lastScaredBy.position.X - sharedRect.X < FEAR_PANICKED || (sharedRect.X + sharedRect.Width) - lastScaredBy.position.X < FEAR_PANICKED)
+				if (lastScaredBy.position.X - sharedRect.X < 60 || (sharedRect.X + sharedRect.Width) - lastScaredBy.position.X < 60)
 				{
-					sharedRect.Left += FEAR_PANICKED;
-					sharedRect.Right -= FEAR_PANICKED;
+					sharedRect.Left += 60;
+					sharedRect.Right -= 60;
 				}
 				else if (lastScaredBy.position.X > position.X)
 				{
-					sharedRect.Right = lastScaredBy.position.X - FEAR_NERVOUS;
+					sharedRect.Right = lastScaredBy.position.X - 20;
 				}
 				else if (lastScaredBy.position.X <= position.X)
 				{
-					sharedRect.Left = lastScaredBy.position.X + FEAR_NERVOUS;
+					sharedRect.Left = lastScaredBy.position.X + 20;
 				}
 				SetTarget(buildings.graph.BuildingVert.GetRandomPositionInRect(verts, sharedRect));
 			}
@@ -395,8 +395,8 @@ namespace Haunter.people
 			if (cap < 0)
 				throw new Exception("While Loop Too Long");
 			
-			buildings.graph.BuildingVert item = room.verts.PickRandom<buildings.graph.BuildingVert>();
-			SetTarget(item, item.length * MathsTools.rndf.NextFloat0_1());
+			buildings.graph.BuildingVert vert = room.verts.PickRandom<buildings.graph.BuildingVert>();
+			SetTarget(vert, vert.length * MathsTools.rndf.NextFloat0_1());
 		}
 
 		public void LookForConversation()
@@ -405,7 +405,7 @@ namespace Haunter.people
 			if (RoomID <= 0) return;
 
 			buildings.graph.BuildingVert vert = currentVert;
-			if (vert.length < FEAR_FREAKED) return;
+			if (vert.length < 90) return;
 
 			List<Person> peopleOnVert = building.people.GetPeopleOnVert(vert);
 
@@ -438,7 +438,7 @@ namespace Haunter.people
 			if (isExiting) return;
 			if (RoomID <= 0) return;
 
-			lookingAt = building.hauntables.hauntablesByRoomLookup[RoomID].PickRandom<Haunter.hauntables.Hauntable>().position + new Vector2(0, FEAR_PANICKED);
+			lookingAt = building.hauntables.hauntablesByRoomLookup[RoomID].PickRandom<Haunter.hauntables.Hauntable>().position + new Vector2(0, 60);
 			voice.Curious(VoiceVolume);
 		}
 
