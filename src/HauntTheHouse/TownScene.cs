@@ -85,52 +85,52 @@ namespace HauntTheHouse
 			string b1bldg = "museum";
 			BuildingStats b1stats = GameStats.museum;
 			Rect b1rect = new Rect (-600f, -50f, 1200f, 900f);
-			Vector2 b1pos = new Vector2 (-455f,-320f);
+			Vector2 b1hudBounds = new Vector2 (-455f,-320f);
 			byte[] b1col = new byte[] { 0, 0, 0, 255 };
-			string[] b1objTag = {"instance1794"};
+			string[] b1blackBoxes = {"instance1794"};
 			
-			string[] b1spnTagA = { "Coward", "Ellen", "Nerd", "Ellen" };
-			string[] b1spnTagB = { "pharaoh", "thief" };
-			BuildingManager.museum = new Building (b1bldg, b1stats, b1rect, b1pos, b1col, b1objTag, b1spnTagA, b1spnTagB);
+			string[] b1voices = { "Coward", "Ellen", "Nerd", "Ellen" };
+			string[] b1specials = { "pharaoh", "thief" };
+			BuildingManager.museum = new Building (b1bldg, b1stats, b1rect, b1hudBounds, b1col, b1blackBoxes, b1voices, b1specials);
 			
 			string b2bldg = "hospital";
 			BuildingStats b2stats = GameStats.hospital;
 			Rect b2rect = new Rect (-600f, -50f, 1200f, 900f);
-			Vector2 b2pos = new Vector2 (-298f,-150f);
+			Vector2 b2hudBounds = new Vector2 (-298f,-150f);
 			byte[] b2col = new byte[] { 0, 0, 0, 255 };
-			string[] b2objTag = {"instance1407"};
-			string[] b2spnTagA = {"Weirdo", "Cool", "Nerd", "Sweet"};
-			string[] b2spnTagB = {"nurse", "clown"};
-			BuildingManager.hospital = new Building (b2bldg, b2stats, b2rect, b2pos, b2col, b2objTag, b2spnTagA, b2spnTagB);
+			string[] b2blackBoxes = {"instance1407"};
+			string[] b2voices = {"Weirdo", "Cool", "Nerd", "Sweet"};
+			string[] b2specials = {"nurse", "clown"};
+			BuildingManager.hospital = new Building (b2bldg, b2stats, b2rect, b2hudBounds, b2col, b2blackBoxes, b2voices, b2specials);
 			
 			
 			string b3bldg = "clock";
 			BuildingStats b3stats = GameStats.clock;
 			Rect b3rect = new Rect (-300f, 0f, 600f, 1000f);
-			Vector2 b3pos = new Vector2 (-127f,126f);
+			Vector2 b3hudBounds = new Vector2 (-127f,126f);
 			byte[] b3col = new byte[] { 0, 0, 0, 255 };
-			string[] b3objTag = { "instance2923", "instance2961", "instance2917" };
-			BuildingManager.clockTower = new Building (b3bldg, b3stats, b3rect, b3pos, b3col, b3objTag, new string[]{}, new string[]{});
+			string[] b3blackBoxes = { "instance2923", "instance2961", "instance2917" };
+			BuildingManager.clockTower = new Building (b3bldg, b3stats, b3rect, b3hudBounds, b3col, b3blackBoxes, new string[]{}, new string[]{});
 			
 			string b4bldg = "theatre";
 			BuildingStats b4stats = GameStats.theatre;
 			Rect b4rect = new Rect (-700f, -600f, 1400f, 1200f);
-			Vector2 b4pos = new Vector2 (148,295);
+			Vector2 b4hudBounds = new Vector2 (148,295);
 			byte[] b4col = new byte[] { 0, 0, 0, 255 };
-			string[] b4objTag = { "instance2056" };
-			string[] b4spnTagA = { "Posh", "Posh", "Ellen", "Sweet" };
-			string[] b4spnTagB = { "actor", "phantom" };					
-			BuildingManager.theatre = new Building (b4bldg, b4stats, b4rect, b4pos, b4col, b4objTag, b4spnTagA, b4spnTagB);
+			string[] b4blackBoxes = { "instance2056" };
+			string[] b4voices = { "Posh", "Posh", "Ellen", "Sweet" };
+			string[] b4specials = { "actor", "phantom" };					
+			BuildingManager.theatre = new Building (b4bldg, b4stats, b4rect, b4hudBounds, b4col, b4blackBoxes, b4voices, b4specials);
 			
 			string b5bldg = "ship";
 			BuildingStats b5stats = GameStats.ship;
 			Rect b5rect = new Rect (-650f, -260f, 1300f, 700f);
-			Vector2 b5pos = new Vector2 (317f,456f);
+			Vector2 b5hudBounds = new Vector2 (317f,456f);
 			byte[] b5col = new byte[] {24, 48, 82,255};
-			string[] b5objTag = { "instance1150" };
-			string[] b5spnTagA = { "Toby", "Cool", "Brat", "Ellen" };
-			string[] b5spnTagB = { "captain", "chef", "diver" }; 
-			BuildingManager.ship = new Building (b5bldg, b5stats, b5rect, b5pos, b5col, b5objTag, b5spnTagA, b5spnTagB);
+			string[] b5blackBoxes = { "instance1150" };
+			string[] b5voices = { "Toby", "Cool", "Brat", "Ellen" };
+			string[] b5specials = { "captain", "chef", "diver" }; 
+			BuildingManager.ship = new Building (b5bldg, b5stats, b5rect, b5hudBounds, b5col, b5blackBoxes, b5voices, b5specials);
 
 			MemoryManager.TraceMemory ("TownScene Buildings Created");
 			

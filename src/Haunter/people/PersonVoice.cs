@@ -106,9 +106,9 @@ namespace Haunter.people {
 				return;
 			}
 
-			string a = list[MathsTools.rnd.Next(list.Length)];
+			string sound = list[MathsTools.rnd.Next(list.Length)];
 
-			AudioManager.PlayShortSound((_male) ? maleVoicePack : femaleVoicePack, a, false, volume);
+			AudioManager.PlayShortSound((_male) ? maleVoicePack : femaleVoicePack, sound, false, volume);
 		}
 		
 		protected string[] CreateList(string name, int num) {

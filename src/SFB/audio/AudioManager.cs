@@ -76,17 +76,17 @@ namespace SFB.audio
 
                     result = _currentMusicID;
 
-                    byte[] key;
-                    fileSource.GetFile(file + ".mp3", out key);
+                    byte[] musicBytes;
+                    fileSource.GetFile(file + ".mp3", out musicBytes);
 
-                    Bgm bgm = new Bgm(key);
+                    Bgm bgm = new Bgm(musicBytes);
                     _musicInstances[result] = bgm;
-                    _musicBytes[result] = key.Length;
+                    _musicBytes[result] = musicBytes.Length;
 
                     _musicIDs[file] = result;
                     _musicFiles[result] = file;
 
-                    MemoryManager.ReportResourceLoad(key.Length);
+                    MemoryManager.ReportResourceLoad(musicBytes.Length);
 
                     return result;
                 }
@@ -250,21 +250,21 @@ namespace SFB.audio
 
                     result = _currentSoundID;
 
-                    byte[] key;
-                    fileSource.GetFile(file + ".wav", out key);
+                    byte[] soundBytes;
+                    fileSource.GetFile(file + ".wav", out soundBytes);
 
-                    Sound sound = new Sound(key);
+                    Sound sound = new Sound(soundBytes);
                     SoundPlayer soundPlayer = sound.CreatePlayer();
                     _soundInstances[result] = sound;
                     _soundPlayers[result] = soundPlayer;
-                    _soundBytes[result] = key.Length;
+                    _soundBytes[result] = soundBytes.Length;
 
                     _soundIDs[file] = result;
                     _soundFiles[result] = file;
 
                     _currentSoundCount++;
 
-                    MemoryManager.ReportResourceLoad(key.Length);
+                    MemoryManager.ReportResourceLoad(soundBytes.Length);
 
 
                     return result;

@@ -565,11 +565,11 @@ namespace SFB.layout
 			
 			for (int d = 1; d <= digits; d++)
 			{
-				int power = num / (int)Math.Pow (10, digits - d);
+				int leadingDigits = num / (int)Math.Pow (10, digits - d);
 				
-				int num2 = power - 10 * (power / 10);
+				int digit = leadingDigits - 10 * (leadingDigits / 10);
 				
-				if (num2 == 0)
+				if (digit == 0)
 				{
 					if (leadingZerosOver == false)
 					{
@@ -590,7 +590,7 @@ namespace SFB.layout
 				else
 				{
 					leadingZerosOver = true;
-					SetVariable (name + d, num2 + 1);
+					SetVariable (name + d, digit + 1);
 				}
 			}
 		}

@@ -158,18 +158,18 @@ namespace Haunter.ghosts.actions
 			bool wasNear = _nearGhost != null;
 			_nearGhost = null;
 			float smallD = Single.PositiveInfinity;
-			float temp;
+			float distSq;
 			
 			foreach(KeyValuePair<string,Ghost> keyVal in GhostManager.instance.ghostLookup)
 			{
 				if(keyVal.Value != _ghost && keyVal.Value.found && _ghost.building.buildingName == "clock")
 				{
-					temp = (keyVal.Value.position - _ghost.position).LengthSquared();
+					distSq = (keyVal.Value.position - _ghost.position).LengthSquared();
 					
-					if(temp < 6400 && temp < smallD)
+					if(distSq < 6400 && distSq < smallD)
 					{
 						_nearGhost = keyVal.Value;
-						smallD = temp;
+						smallD = distSq;
 					}
 				}
 			}
@@ -188,28 +188,28 @@ namespace Haunter.ghosts.actions
 			if(_ghost.building.hauntables != null)
 			{
 				//check buildings hauntables to see what hauntable user is over
-				Hauntable temp = _ghost.building.hauntables.GetOverHauntable();
+				Hauntable overHauntable = _ghost.building.hauntables.GetOverHauntable();
 				
 				//if was over nothing ...
 				if(_ghost.building.hud != null)
 				{
-					if(temp != null && _overHauntable == null)
+					if(overHauntable != null && _overHauntable == null)
 					{ //and is now over something, display hud
-						_ghost.building.hud.OverHauntable(temp);
+						_ghost.building.hud.OverHauntable(overHauntable);
 					}
-					else if(temp == null && _overHauntable != null)//if was over something...
+					else if(overHauntable == null && _overHauntable != null)//if was over something...
 					{ //and is now over nothing, display hud
 						_ghost.building.hud.OutHauntable();
 					}
-					else if(temp != null && _overHauntable != null && temp != _overHauntable)
+					else if(overHauntable != null && _overHauntable != null && overHauntable != _overHauntable)
 					{
 						_ghost.building.hud.OutHauntable();
-						_ghost.building.hud.OverHauntable(temp);
+						_ghost.building.hud.OverHauntable(overHauntable);
 					}
 				}
 				
 				//store overHauntable for next frame
-				_overHauntable = temp;
+				_overHauntable = overHauntable;
 			}
 		}
 		

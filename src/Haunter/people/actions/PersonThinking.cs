@@ -325,8 +325,8 @@ namespace Haunter.people.actions
 					{
 						if ( person.targetPath == null || person.targetPath.next == null )
 						{
-							float d_0 = person.targetVertPosition - person.currentVertPosition;
-							if ( d_0 < 15 && d_0 > -15 )
+							float d = person.targetVertPosition - person.currentVertPosition;
+							if ( d < 15 && d > -15 )
 							{
 								person.targetPath = null;
 								person.targetVert = null;
@@ -354,8 +354,8 @@ namespace Haunter.people.actions
 					{
 						if ( person.targetPath == null || person.targetPath.next == null )
 						{
-							float d_0 = person.targetVertPosition - person.currentVertPosition;
-							if ( d_0 < 15 && d_0 > -15 )
+							float d = person.targetVertPosition - person.currentVertPosition;
+							if ( d < 15 && d > -15 )
 							{
 								person.targetPath = null;
 								person.targetVert = null;
