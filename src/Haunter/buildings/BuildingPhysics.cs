@@ -304,7 +304,6 @@ namespace Haunter.buildings {
 						body.AngularVelocity = 0;
 						body.Rotation = 0;
 					}
-					var com = this.hauntableCOMs[hauntID];
 					
 					hauntable.position = body.position * _scale;
 					hauntable.velocity = body.velocity * _scale;
@@ -393,7 +392,6 @@ namespace Haunter.buildings {
 			float rotation = boxXML.AttrFloat("r");
 			
 			var boxSize = new Vector2(width * 0.5f, height * 0.5f);				
-			var center = new Vector2(x, -y);
 			int shapeID;
 			if (this._shapeLookup.ContainsKey(boxSize))
 			{
@@ -461,7 +459,6 @@ namespace Haunter.buildings {
 			float rotation = (reader.ReadInt16() / 1000f) / _scale;
 			
 			var boxSize = new Vector2(width * 0.5f, height * 0.5f);				
-			var center = new Vector2(x, -y);
 			int shapeID;
 			if (this._shapeLookup.ContainsKey(boxSize))
 			{

@@ -130,19 +130,15 @@ namespace Haunter.people {
 		public static PersonVoice PickVoice(string gender, string age, Building building) {
 			if (gender == "M") {
 				if (age == "adult") {
-					string pickMan = building.manVoices;
-					return new PersonVoice("Human Man " + pickMan, building.buildingName, true);
+					return new PersonVoice("Human Man " + building.manVoices, building.buildingName, true);
 				} else {
-					string pickBoy = building.boyVoices;
-					return new PersonVoice("Human Boy " + pickBoy, building.buildingName, true);
+					return new PersonVoice("Human Boy " + building.boyVoices, building.buildingName, true);
 				}
 			} else {
 				if (age == "adult") {
-					string pickWomen = building.womVoices;
-					return new PersonVoice("Human Woman " + pickWomen, building.buildingName, false);
+					return new PersonVoice("Human Woman " + building.womVoices, building.buildingName, false);
 				} else {
-					string pickGirl = building.girVoices;
-					return new PersonVoice("Human Girl " + pickGirl, building.buildingName, false);
+					return new PersonVoice("Human Girl " + building.girVoices, building.buildingName, false);
 				}
 			}
 		}
