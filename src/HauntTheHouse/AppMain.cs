@@ -66,11 +66,11 @@ namespace HauntTheHouse
 			
 			SFB.tools.AnimationAccumulator.FrameRate = 30;
 			
-			bool running = false;
+			bool quit = false;
 			
 			DateTime t = DateTime.Now;
 			long prevT = t.Ticks;
-			while(!running)
+			while(!quit)
 			{
 				SystemEvents.CheckEvents();					
 				Director.Instance.Update();

@@ -121,16 +121,16 @@ namespace SFB.anim
 								_textureIndex += idOffset;
 							}
 							
-							short _x = reader.ReadInt16();
-							short _y = reader.ReadInt16();
+							short _a = reader.ReadInt16();
+							short _b = reader.ReadInt16();
 							
-							short _width = reader.ReadInt16();
-							short _height = reader.ReadInt16();
+							short _c = reader.ReadInt16();
+							short _d = reader.ReadInt16();
 							
-							short _anchorX = reader.ReadInt16();
-							short _anchorY = reader.ReadInt16();
+							short _tx = reader.ReadInt16();
+							short _ty = reader.ReadInt16();
 							
-							frame = new FlAnFrame(_textureIndex, _x, _y, _width, _height, _anchorX, _anchorY);
+							frame = new FlAnFrame(_textureIndex, _a, _b, _c, _d, _tx, _ty);
 							
 							layers[createLayerIndex, createFrameIndex] = frame;
 							
